@@ -50,9 +50,10 @@ namespace KSIS3_2_Echo_Client
 
 
                     // The reply buffer is sized to the bytes just sent, because an echo server
-                    // returns the same bytes, so "hi" gives 4 bytes out and 4 bytes read back.
+                    // returns the same bytes, so "hi" gives 4 bytes out and 4 bytes read back. They may
+                    // come back in several pieces, so ReadExactly waits for all of them.
                     byte[] dataFromServer = new byte[dataFromUser.Length];
-                    netStream.Read(dataFromServer, 0, dataFromServer.Length);
+                    netStream.ReadExactly(dataFromServer, 0, dataFromServer.Length);
                     string answerFromServer = Encoding.Unicode.GetString(dataFromServer, 0, dataFromServer.Length);
                     Console.WriteLine("{0}", answerFromServer);
                 }
