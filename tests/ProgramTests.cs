@@ -66,6 +66,12 @@ public class ProgramTests
         using var server = StartServer("001_KSIS31DayTime", serverOutput);
         try
         {
+            // Clients that reset the connection at once must not end the server.
+            for (int i = 0; i < 20; i++)
+            {
+                var reset = new TcpClient("127.0.0.1", 13) { LingerState = new LingerOption(true, 0) };
+                reset.Close();
+            }
             var output = RunClient("004_KSIS31DayTimeClient", "nosuchhost.invalid", "127.0.0.1", "");
 
             Assert.Equal(4, output.Count);

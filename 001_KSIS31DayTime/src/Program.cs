@@ -18,8 +18,15 @@ namespace KSIS3_1_DayTime
             // Encoding.Unicode writes UTF-16 little-endian, so every character becomes two bytes
             // on the wire.
             byte[] answer = Encoding.Unicode.GetBytes(responseString);
-            networkStream.Write(answer, 0, answer.Length);
-            Console.WriteLine("Message '{0}' sended", responseString);
+            try
+            {
+                networkStream.Write(answer, 0, answer.Length);
+                Console.WriteLine("Message '{0}' sended", responseString);
+            }
+            catch
+            {
+                // The client reset the connection before the reply was written; only it is lost.
+            }
             networkStream.Close();
             tcpClient.Close();
         }
