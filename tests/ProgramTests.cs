@@ -72,6 +72,8 @@ public class ProgramTests
                 var reset = new TcpClient("127.0.0.1", 13) { LingerState = new LingerOption(true, 0) };
                 reset.Close();
             }
+            // End of input at the prompt ends the client.
+            Assert.Equal(new[] { "Enter the server IP:" }, RunClient("004_KSIS31DayTimeClient"));
             var output = RunClient("004_KSIS31DayTimeClient", "nosuchhost.invalid", "127.0.0.1", "");
 
             Assert.Equal(4, output.Count);
@@ -96,6 +98,7 @@ public class ProgramTests
         using var server = StartServer("002_KSIS32EchoServer", serverOutput);
         try
         {
+            Assert.Equal(new[] { "Enter the server IP:" }, RunClient("003_KSIS32EchoClient"));
             var output = RunClient("003_KSIS32EchoClient", "nosuchhost.invalid", "127.0.0.1", "hello", "", "Привет, мир", longLine, "short");
 
             Assert.Equal(new[] { "Enter the server IP:", "Enter the server IP:", "Connection successfully", "hello", "Привет, мир", longLine, "short" },

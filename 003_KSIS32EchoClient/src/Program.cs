@@ -14,6 +14,10 @@ namespace KSIS3_2_Echo_Client
             {
                 Console.WriteLine("Enter the server IP:");
                 string ipAddress = Console.ReadLine();
+                if (ipAddress == null)
+                {
+                    return;
+                }
                 try
                 {
                     // The loop exits only after a successful connect, so client is always assigned

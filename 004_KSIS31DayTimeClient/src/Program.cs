@@ -14,6 +14,10 @@ namespace KSIS3_1_DayTime_Client
       {
         Console.WriteLine("Enter the server IP:");
         serverIP = Console.ReadLine();
+        if (serverIP == null)
+        {
+          return;
+        }
         try
         {
           // Port 13 is the daytime service.
