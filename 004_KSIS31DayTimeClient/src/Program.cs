@@ -33,9 +33,9 @@ namespace KSIS3_1_DayTime_Client
       var stream = client.GetStream();
       var responce = new byte[256];
       string date = string.Empty;
-      // A single Read returns whatever has arrived so far, up to 256 bytes; a longer or split
-      // reply is cut short.
-      int numberOfBytesRead = stream.Read(responce, 0, responce.Length);
+      // Reads until the server closes the connection, up to 256 bytes, so a reply that arrives in
+      // several pieces is read whole.
+      int numberOfBytesRead = stream.ReadAtLeast(responce, responce.Length, false);
       // Decodes as UTF-16, so the server must send UTF-16 text.
       date = Encoding.Unicode.GetString(responce, 0, numberOfBytesRead);
       Console.WriteLine("{0}", date);
