@@ -39,16 +39,16 @@ namespace KSIS3_2_Echo_Server {
                     // Read returns as soon as any bytes arrive, so one call may hold part of a
                     // message or several, at most 256 bytes; the echo writes back exactly what was
                     // read.
-                    int index = stream.Read(buffer, 0, buffer.Length);
+                    int numberOfBytesRead = stream.Read(buffer, 0, buffer.Length);
                     // Zero bytes means the client closed its side; Connected alone stays true
                     // until a read fails.
-                    if (index == 0)
+                    if (numberOfBytesRead == 0)
                     {
                         break;
                     }
                     // Text is decoded as UTF-16, so an odd-length read splits a character.
-                    Console.WriteLine("Received message: '{0}'", Encoding.Unicode.GetString(buffer, 0, index));
-                    stream.Write(buffer, 0, index);
+                    Console.WriteLine("Received message: '{0}'", Encoding.Unicode.GetString(buffer, 0, numberOfBytesRead));
+                    stream.Write(buffer, 0, numberOfBytesRead);
                 }
                 catch
                 {
